@@ -241,9 +241,8 @@ namespace monitor
         /* CalcCounterAverages -- calculate the per second average for lost packets errors and compatible counters on interfaces */
         private void CalcCounterAverages()
         {
-            // Rates come only from the second sample on; the first call after construction or
-            // Clear leaves every persec_ value at zero because second_sample is still false when
-            // this runs.
+            // Rates come only from the second sample on; on the first call after construction or
+            // Clear, ms spans from DateTime.MinValue, so every persec_ value comes out as zero.
             if (second_sample) {
                 if (ms > 0)
                 {
@@ -375,6 +374,7 @@ namespace monitor
             in_bw = 0;
             out_bw = 0;
             ms = 0;
+            last_time = DateTime.MinValue;
             second_sample = false;
         }
 
