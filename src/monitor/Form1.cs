@@ -237,7 +237,7 @@ namespace monitor
 			this.labelLoad.Font = new System.Drawing.Font("Microsoft Sans Serif", 20.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.labelLoad.Location = new System.Drawing.Point(120, 8);
 			this.labelLoad.Name = "labelLoad";
-			this.labelLoad.Size = new System.Drawing.Size(80, 32);
+			this.labelLoad.Size = new System.Drawing.Size(144, 40);
 			this.labelLoad.TabIndex = 4;
 			this.labelLoad.Text = "Load";
 			// 

@@ -3,6 +3,7 @@ using System.Net;
 using System.Collections;
 using System.Text;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace monitor
@@ -103,7 +104,12 @@ internal class LoadMonitor
 			return null;
 		HttpWebRequest req = (HttpWebRequest)(WebRequest.Create(url));
 		req.Credentials = new NetworkCredential(user,password);
+		// Mono completes the request through the caller's SynchronizationContext, here the UI
+		// thread that blocks below; begun without one, it completes on the thread pool.
+		SynchronizationContext context = SynchronizationContext.Current;
+		SynchronizationContext.SetSynchronizationContext(null);
 		IAsyncResult res = (IAsyncResult)req.BeginGetResponse(null,null);
+		SynchronizationContext.SetSynchronizationContext(context);
 		// Waits at most 3 seconds for the response, then throws.
 		bool succ = res.AsyncWaitHandle.WaitOne(3000,false);
 		if(!succ)
