@@ -112,8 +112,8 @@ namespace X690 {
 
     byte[] Contents() {
       MemoryStream m = new MemoryStream();
-      if(Value==null) { }
-      else if(Value is Universal[]) foreach(Universal u in (Universal[]) Value) { byte[] b = u.Encode(); m.Write(b, 0, b.Length); }
+      if(Value==null) return new byte[0];
+      if(Value is Universal[]) foreach(Universal u in (Universal[]) Value) { byte[] b = u.Encode(); m.Write(b, 0, b.Length); }
       else if(Value is uint[]) {
         uint[] oid = (uint[]) Value;
         SubId(m, oid[0]*40+oid[1]);
