@@ -125,6 +125,11 @@ public class MonitorTests : IDisposable
 		System.Threading.Thread.Sleep(100);
 		snmp.GetIf(config);
 		Assert.All(figures.Items.Cast<ListViewItem>().Skip(2), i => Assert.Equal("0", i.SubItems[2].Text));
+		// so does lo, whose counters are not zero, after Clear as by Stop
+		snmp.Clear();
+		System.Threading.Thread.Sleep(100);
+		snmp.GetIf(config);
+		Assert.Equal("0", figures.Items[7].SubItems[2].Text);
 
 		snmp.Clear();
 		Assert.Empty(ifs.Items);

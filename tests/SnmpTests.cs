@@ -1,6 +1,11 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using Asn1;
+using monitor;
 using Snmp;
 using X690;
 using Xunit;
@@ -9,6 +14,32 @@ using Xunit;
 public class SnmpTests
 {
 	static uint[] Oid(string dotted) { return dotted.Split('.').Select(uint.Parse).ToArray(); }
+
+	// A stand-in agent on 127.0.0.2:161 for what snmpd never does: request n gets a GetResponse
+	// with the varbinds that answer(n, its PDU) gives, or none when that is null.
+	static UdpClient Agent(Func<int, Universal, Universal> answer)
+	{
+		UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 161));
+		new Thread(() => {
+			try {
+				for(int n = 0; ; n++) {
+					IPEndPoint from = null;
+					SnmpBER msg = new SnmpBER(udp.Receive(ref from));
+					Universal varbinds = answer(n, msg[2]);
+					if(varbinds == null) continue;
+					byte[] reply = new SnmpBER(0x30, new Universal[] { msg[0], msg[1], new SnmpBER((byte) SnmpType.GetResponse,
+						new Universal[] { msg[2][0], msg[2][1], msg[2][2], varbinds }) }).Encode();
+					udp.Send(reply, reply.Length, from);
+				}
+			} catch(Exception) { }	// closed at the test's end
+		}) { IsBackground = true }.Start();
+		return udp;
+	}
+
+	static Universal Binds(params Universal[][] pairs)
+	{
+		return new SnmpBER(0x30, pairs.Select(p => (Universal) new SnmpBER(0x30, p)).ToArray());
+	}
 
 	[Fact]
 	public void ReadsOneValue()
@@ -24,6 +55,44 @@ public class SnmpTests
 		Assert.True(st.Length > 0);
 		Assert.Contains("lo", Enumerable.Range(0, st.Length).Select(i => st[i].Value.ToString()));
 		Assert.Equal(Oid("1.3.6.1.2.1.2.2.1.2.1"), st[0].Oid);
+	}
+
+	[Fact]
+	public void WalkEndsWhenTheAgentDoesNotAdvance()
+	{
+		using(Agent((n, pdu) => n < 50 ? pdu[3] : null))	// answers GetNext with the OID asked for
+			Assert.Throws<Exception>(() => new ManagerSubTree(new ManagerSession("127.0.0.2", "public"), Oid("1.3.6.1.2.1.2.2.1.2")));
+	}
+
+	[Fact]
+	public void LateOrLostRepliesLoseNoLaterOne()
+	{
+		// the first request is never answered, the second after its timeout, the third at once
+		using(Agent((n, pdu) => { if(n == 1) Thread.Sleep(700); return n == 0 ? null : pdu[3]; })) {
+			ManagerSession sess = new ManagerSession("127.0.0.2", "public");
+			Assert.Null(sess.Get(sess.VarBind(Oid("1.3.6.1.2.1.1.1.0"))));
+			Assert.Null(sess.Get(sess.VarBind(Oid("1.3.6.1.2.1.1.2.0"))));
+			Universal[] vb = sess.Get(sess.VarBind(Oid("1.3.6.1.2.1.1.3.0")));
+			Assert.Equal(Oid("1.3.6.1.2.1.1.3.0"), vb[0][0].Value);
+		}
+	}
+
+	[Fact]
+	public void BandwidthStaysPositiveAcrossAnOctetCounterWrap()
+	{
+		// one interface, then its counters: in-octets 2^32-296, then 99704 after 100000 more
+		Universal ifDescr = new SnmpBER(0x06, Oid("1.3.6.1.2.1.2.2.1.2.1")), ifType = new SnmpBER(0x06, Oid("1.3.6.1.2.1.2.2.1.3.1"));
+		using(Agent((n, pdu) => n == 0 ? Binds(new[] { ifDescr, new SnmpBER(0x04, "eth0") })
+			: n == 1 ? Binds(new[] { ifType, new SnmpBER(0x02, 6) })
+			: Binds(((Universal[]) pdu[3].Value).Select(v => new[] { v[0], new SnmpBER((byte) SnmpType.Counter32,
+				((uint[]) v[0].Value)[9] != 10 ? 0u : n == 2 ? 4294967000u : 99704u) }).ToArray()))) {
+			ixtara_snmp snmp = new ixtara_snmp();
+			Assert.True(snmp.GetInterfaces("127.0.0.2", "public", new ComboBox()));
+			Assert.True(snmp.GetBandwidth("127.0.0.2", "public", 0));
+			Thread.Sleep(100);
+			Assert.True(snmp.GetBandwidth("127.0.0.2", "public", 0));
+			Assert.True(snmp.in_bw > 0);
+		}
 	}
 
 	[Fact]

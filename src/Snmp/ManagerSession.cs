@@ -61,7 +61,8 @@ namespace Snmp {
     }
 
     /// <summary>
-    /// Sends one PDU and returns the reply's PDU, or null when none came in time.
+    /// Sends one PDU and returns the reply's PDU, or null when none came in time; a late reply
+    /// to an earlier request is passed over.
     /// </summary>
     Universal Request(SnmpType type, Universal[] varbinds) {
       Universal pdu = new SnmpBER((byte) type, new Universal[] {
@@ -70,9 +71,13 @@ namespace Snmp {
       byte[] data = new SnmpBER(0x30, new Universal[] { new SnmpBER(0x02, 0), new SnmpBER(0x04, community), pdu }).Encode();
       udp.Send(data, data.Length, agent);
       IPEndPoint from = null;
-      byte[] reply = udp.MyReceive(ref from);
-      if(reply==null) return null;
-      return new SnmpBER(reply)[2];
+      Universal answer;
+      do {
+        byte[] reply = udp.MyReceive(ref from);
+        if(reply==null) return null;
+        answer = new SnmpBER(reply)[2];
+      } while((long) answer[0].Value!=requestId);
+      return answer;
     }
 
     /// <summary>

@@ -35,6 +35,14 @@ namespace Snmp {
       return true;
     }
     /// <summary>
+    /// True when a comes after b in lexicographic order.
+    /// </summary>
+    bool After(uint[] a, uint[] b) {
+      for(int i=0; i<a.Length && i<b.Length; i++) if(a[i]!=b[i]) return a[i]>b[i];
+
+      return a.Length>b.Length;
+    }
+    /// <summary>
     /// "Grows" the subtree changing this way all variations of it.
     /// </summary>
     public void Refresh() {
@@ -47,9 +55,9 @@ namespace Snmp {
       while(sess.GetNext(ref v)) {
 		uint [] supplied_oid = (uint[]) v[0].Value;
         if(!Match(start, supplied_oid)) return;
-        // A shorter OID that prefixes the previous one would send the walk backwards, so it is
+        // An OID that does not come after the previous one would walk back or loop, so it is
         // rejected.
-        if(supplied_oid.Length<last.Length && Match(supplied_oid, last)) throw new Exception("Non-compliant agent");
+        if(!After(supplied_oid, last)) throw new Exception("Non-compliant agent");
         values.Add(v);
         // Copied so the next request does not share the array of the stored OID.
         last = new uint[supplied_oid.Length];

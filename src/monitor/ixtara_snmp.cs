@@ -89,6 +89,10 @@ namespace monitor
                 {
                     ibytes = inoctets - last_inoctets;
                     obytes = outoctets - last_outoctets;
+                    // The octet counters are 32 bits wide; a smaller value than the last one has
+                    // wrapped past 2^32.
+                    if (ibytes < 0) ibytes += 0x100000000L;
+                    if (obytes < 0) obytes += 0x100000000L;
 
                     // Scale the delta to bytes per second before dividing, so the integer division
                     // keeps precision: 150000 bytes over 1500 ms gives 100000 bytes/s.
@@ -196,9 +200,9 @@ namespace monitor
                     object o9 = ((SnmpBER[])vb[8].Value).GetValue(1);
 
                     str = o1.ToString();
-                    // An empty reply leaves the counter at 0, which then produces a large negative
-                    // delta against the previous sample.
-                    if (str.Length > 0)
+                    // An empty reply or a NULL value leaves the counter at 0, which is then taken for
+                    // a wrap against the previous sample.
+                    if (str.Length > 0 && !str.Equals("NULL"))
                         inoctets = long.Parse(str);
 
                     str = o2.ToString();
@@ -210,13 +214,13 @@ namespace monitor
                     CalcBandwidth(inoctets, outoctets);  // calculate the bandwidth from the delta inoctets and outoctets
 
                     /* now pump out the error counters... if they exist */
-                    str = o3.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inDiscards = (int)long.Parse(str);
-                    str = o4.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inErrors = (int)long.Parse(str);
-                    str = o5.ToString(); if (str.Length > 0 && !str.Equals("NULL")) outDiscards = (int)long.Parse(str);
-                    str = o6.ToString(); if (str.Length > 0 && !str.Equals("NULL")) outErrors = (int)long.Parse(str);
-                    str = o7.ToString(); if (str.Length > 0 && !str.Equals("NULL")) outQLen = (int)long.Parse(str);
-                    str = o8.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inUcast = (int)long.Parse(str);
-                    str = o9.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inNUcast = (int)long.Parse(str);
+                    str = o3.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inDiscards = long.Parse(str);
+                    str = o4.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inErrors = long.Parse(str);
+                    str = o5.ToString(); if (str.Length > 0 && !str.Equals("NULL")) outDiscards = long.Parse(str);
+                    str = o6.ToString(); if (str.Length > 0 && !str.Equals("NULL")) outErrors = long.Parse(str);
+                    str = o7.ToString(); if (str.Length > 0 && !str.Equals("NULL")) outQLen = long.Parse(str);
+                    str = o8.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inUcast = long.Parse(str);
+                    str = o9.ToString(); if (str.Length > 0 && !str.Equals("NULL")) inNUcast = long.Parse(str);
 
                     CalcCounterAverages(); //   number of (error) events per second
                     
