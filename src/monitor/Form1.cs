@@ -171,8 +171,10 @@ namespace monitor
 		internal void LostFormSnmp()
 		{
 			// Unchecking fires checkBoxSnmp_CheckedChanged, which hides the old window while
-			// formSnmp still refers to it; the reference is cleared only afterwards.
+			// formSnmp still refers to it; the window is disposed and the reference cleared only
+			// afterwards.
 			checkBoxSnmp.Checked = false;
+			formSnmp.Dispose();
 			formSnmp = null;
 		}
 

@@ -30,8 +30,8 @@ internal class ModuleEntry
 
     internal void CalcPercentage(ulong total)
 	{
-		// Integer percent, rounded down: 37 ticks of 1000 gives 3. Total must be non-zero.
-		percentage = (uint) ((this.ticks*100) / total);
+		// Integer percent, rounded down: 37 ticks of 1000 gives 3. A total of zero gives 0.
+		percentage = (0 == total) ? 0 : (uint) ((this.ticks*100) / total);
 		// Non-zero load under 1% gets UInt32.MaxValue, shown as "~" rather than 0; e.g. 5 of 1000.
 		if((0 == percentage) && (0 < ticks))
 			percentage = UInt32.MaxValue;
@@ -110,10 +110,14 @@ internal class LoadMonitor
 		SynchronizationContext.SetSynchronizationContext(null);
 		IAsyncResult res = (IAsyncResult)req.BeginGetResponse(null,null);
 		SynchronizationContext.SetSynchronizationContext(context);
-		// Waits at most 3 seconds for the response, then throws.
+		// Waits at most 3 seconds for the response, then aborts the request, freeing its
+		// connection, and throws.
 		bool succ = res.AsyncWaitHandle.WaitOne(3000,false);
 		if(!succ)
+		{
+			req.Abort();
 			throw new Exception("HTTP-GET for title failed!");
+		}
 		HttpWebResponse rsp = (HttpWebResponse) req.EndGetResponse(res);
 		Stream streaminput = rsp.GetResponseStream();
 		StreamReader readusingtreamreader = new StreamReader(streaminput);
