@@ -89,8 +89,8 @@ internal class LoadMonitor
 		ticks_total = 0;
 
 		string st = GetHttp("http://"+ip +"/!mod clr",user,password);
-		string [] stanzi = st.Split('\n');
-		foreach (string s in stanzi)
+		string [] lines = st.Split('\n');
+		foreach (string s in lines)
 			process_line(s);
 		CalcPercentage();
 		UInt32 LoadCalc = (UInt32) ((ticks_cpu*100) / ticks_total);
@@ -108,7 +108,7 @@ internal class LoadMonitor
 		// thread that blocks below; begun without one, it completes on the thread pool.
 		SynchronizationContext context = SynchronizationContext.Current;
 		SynchronizationContext.SetSynchronizationContext(null);
-		IAsyncResult res = (IAsyncResult)req.BeginGetResponse(null,null);
+		IAsyncResult res = req.BeginGetResponse(null,null);
 		SynchronizationContext.SetSynchronizationContext(context);
 		// Waits at most 3 seconds for the response, then aborts the request, freeing its
 		// connection, and throws.
@@ -119,15 +119,14 @@ internal class LoadMonitor
 			throw new Exception("HTTP-GET for title failed!");
 		}
 		HttpWebResponse rsp = (HttpWebResponse) req.EndGetResponse(res);
-		Stream streaminput = rsp.GetResponseStream();
-		StreamReader readusingtreamreader = new StreamReader(streaminput);
+		StreamReader reader = new StreamReader(rsp.GetResponseStream());
 		char [] sResponse = new char[256];
-		int iSize = readusingtreamreader.Read(sResponse,0,256);
+		int iSize = reader.Read(sResponse,0,sResponse.Length);
 		StringBuilder st = new StringBuilder(256);
 		while(iSize>0)
 		{
 			st.Append(sResponse,0,iSize);
-			iSize = readusingtreamreader.Read(sResponse,0,256);
+			iSize = reader.Read(sResponse,0,sResponse.Length);
 		}
 		rsp.Close(); // HttpWebResponse->close();
 		return st.ToString();
