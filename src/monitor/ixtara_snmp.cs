@@ -79,7 +79,7 @@ namespace monitor
         // --------------------------------------------------------------------------
         private void CalcBandwidth(long inoctets, long outoctets)
         {
-            long ibytes, obytes, ewma_in, ewma_out;
+            long ibytes, obytes, rate_in, rate_out;
             byte alpha = 1;
             
             if (second_sample) {
@@ -96,25 +96,25 @@ namespace monitor
 
                     // Scale the delta to bytes per second before dividing, so the integer division
                     // keeps precision: 150000 bytes over 1500 ms gives 100000 bytes/s.
-                    ewma_in = (ibytes * 1000) / ms;
-                    ewma_out = (obytes * 1000) / ms;
+                    rate_in = (ibytes * 1000) / ms;
+                    rate_out = (obytes * 1000) / ms;
 
                     // Shift by alpha=1 gives half weight to the new sample: with in_ewma 1000 and
                     // a current rate of 3000 bytes/s it moves to 2000. Negative differences shift
                     // arithmetically, so the average also falls.
-                    in_ewma += (ewma_in - in_ewma) >> alpha;
-                    out_ewma += (ewma_out - out_ewma) >> alpha;
+                    in_ewma += (rate_in - in_ewma) >> alpha;
+                    out_ewma += (rate_out - out_ewma) >> alpha;
 
                     // Bytes per second times 8 over 1000 gives kbit/s: 100000 bytes/s becomes 800
                     // kbit/s.
-                    in_bw = (int)((in_ewma * 8) / 1000);
-                    out_bw = (int)((out_ewma * 8) / 1000);
+                    in_bw = (in_ewma * 8) / 1000;
+                    out_bw = (out_ewma * 8) / 1000;
 
                     Console.WriteLine("ibytes={0} obytes={1} span={2}", ibytes, obytes, ms);
                     Console.WriteLine("EWMA inbandwidth={0}kbits/s outbandwidth={1}kbits/s", in_bw, out_bw);
 
                     Console.WriteLine("CURR inbandwidth={0}kbits/s outbandwidth={1}kbits/s",
-                        (ewma_in * 8) / 1000, (ewma_out * 8) / 1000);
+                        (rate_in * 8) / 1000, (rate_out * 8) / 1000);
 
                 }
             }
@@ -332,7 +332,7 @@ namespace monitor
                 // Selecting the first item may raise the combo's change event while the list is
                 // still being filled.
                 if (i == 0)
-                    ((ListControl)combo).SelectedIndex = 0;
+                    combo.SelectedIndex = 0;
               
                 ifMap[i] = (int)st[i].Oid[st[i].Oid.Length - 1];
                  
