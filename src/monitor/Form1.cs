@@ -67,7 +67,7 @@ namespace monitor
 			// Any failure while polling stops the timer, so polling resumes only after Config or a
 			// restart.
 			Stop();
-			this.statusBar1.Text = exc.Message.ToString();
+			this.statusBar1.Text = exc.Message;
 		}
 		private void ClearExc()
 		{
@@ -117,7 +117,7 @@ namespace monitor
 					 	formSnmp.GetIf(formConfig);
 					 }
 				 } catch(System.Exception exc) {
-					this.statusBar1.Text = "Snmp Trouble: " + exc.Message.ToString();
+					this.statusBar1.Text = "Snmp Trouble: " + exc.Message;
 					LostFormSnmp();
 				 }
 			}
